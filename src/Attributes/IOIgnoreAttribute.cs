@@ -1,0 +1,9 @@
+namespace VALMELOR.Logical.Attributes
+{
+    /// <summary>
+    /// A marker attribute with no members.
+    /// </summary>
+    public class IOIgnoreAttribute : Attribute
+    {
+    }
+}

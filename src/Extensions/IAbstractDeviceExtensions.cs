@@ -1,0 +1,50 @@
+using System.Collections.Generic;
+
+using VALMELOR.Logical.Extensions;
+
+namespace VALMELOR.Logical.Extensions
+{
+    public static class IAbstractDeviceExtensions
+    {
+        public delegate void VolumeParser(IVolume volume, IAbstractDevice device, DeviceRecord parentDeviceRecord);
+
+        /// <summary>
+        /// Devices that are IDevice have their volume children parsed into separate volume records.
+        /// Any other device that is itself an IVolume is parsed straight into the device record.
+        /// </summary>
+        public static void ParseEachVolume(this IList<IAbstractDevice> devices, IRecord root, VolumeParser parser)
+        {
+            foreach (var d in devices)
+            {
+                DeviceRecord entInfoDevice = new DeviceRecord(d);
+                IDevice? device = d as IDevice;
+                if (device != null)
+                {
+                    foreach (var c in device.Children)
+                    {
+                        IVolume? volume = c as IVolume;
+                        if (volume != null)
+                        {
+                            DeviceRecord entInfoVolume = new DeviceRecord(volume);
+                            parser(volume, d, entInfoVolume);
+                            // A volume record is attached only when parsing put at least one leaf
+                            // under it, so empty volumes stay out of the tree.
+                            if (entInfoVolume.HasLeaf)
+                                entInfoDevice.AddChild(entInfoVolume);
+                        }
+                    }
+                }
+                else
+                {
+                    IVolume? volume = d as IVolume;
+                    if (volume != null)
+                        parser(volume, d, entInfoDevice);
+                }
+
+                // A device record that ends up with no leaves is dropped and never reaches root.
+                if (entInfoDevice.HasLeaf)
+                    root.AddChild(entInfoDevice);
+            }
+        }
+    }
+}

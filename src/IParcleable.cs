@@ -1,0 +1,9 @@
+namespace VALMELOR.Logical;
+
+public interface IParcleable {
+    /// <summary>
+    /// Unpack takes the object produced by Pack.
+    /// </summary>
+    object Pack();
+    object Unpack(object param);
+}

@@ -1,0 +1,51 @@
+using System;
+using VALMELOR.Foundation;
+using VALMELOR.Foundation.Attributes;
+using VALMELOR.Logical.Attributes;
+using VALMELOR.Logical.Methods;
+
+namespace VALMELOR.Logical.Native
+{
+    /// <summary>
+    /// Volume inside a volume group. Its hashes are plain managed properties that hide the
+    /// inherited notifying ones.
+    /// </summary>
+    public class NativeLogicalVolume : NativeVolume
+    {
+        [IOIgnore]
+        [HiddenOnUI]
+        public override bool IsExpandable => true;
+        [PropOrder(5)]
+        [InByteUnit]
+        public ulong ItemPhysicalLength => SafeLogical.SaGetLogicalVolumeSize(Handle);
+        [PropOrder(1)]
+        public string UUID => SafeLogical.SaGetLogicalVolumeUUID(Handle);
+
+        [Obsolete]
+        [PropOrder(2)]
+        public DateTime CreateTime
+        {
+            get
+            {
+                // The epoch is converted to local time, and the result is converted again, so this
+                // can shift by the UTC offset.
+                var dtStart = TimeZone.CurrentTimeZone.ToLocalTime(
+                   new DateTime(1970, 1, 1));
+                var lTime = SafeLogical.SaGetLogicalVolumeCreateTimeStamp(Handle);
+                return dtStart.AddSeconds(lTime).ToLocalTime();
+            }
+        }
+
+        [HiddenOnUI]
+        public byte[] MD5 { get; set; }
+        [HiddenOnUI]
+        public byte[] SHA256 { get; set; }
+        [HiddenOnUI]
+        public byte[] SHA1 { get; set; }
+
+        public NativeLogicalVolume() : base()
+        {
+
+        }
+    }
+}
