@@ -56,3 +56,19 @@ public enum ManualDecodeMethod {
     ScanMemoryFile = 2,
     PASSWORD = 3
 }
+
+public class QrAuthContext
+{
+}
+
+public class Interactaction
+{
+}
+
+public class ManualDecodeMethodDescription
+{
+}
+
+public class LoginCred
+{
+}

@@ -1,4 +1,3 @@
-using VALMELOR.Foundation.Task;
 
 namespace VALMELOR.Logical;
 

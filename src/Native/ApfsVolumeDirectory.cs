@@ -64,6 +64,11 @@ namespace VALMELOR.Logical.Native
             set { SafeLogical.SaEntrySetUInt64Prop(Handle, 1, value ? 1UL : 0UL); }
         }
 
+        public void AfterFsLoaded()
+        {
+            EncryptedState = SafeLogical.SaApfsVolumeIsEncrypted(Handle) != 0 ? ENCRYPT_TYPE.ENCRYPT_YES : ENCRYPT_TYPE.ENCRYPT_NO;
+        }
+
         public override string IconKey
         {
             get

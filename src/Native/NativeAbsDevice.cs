@@ -1,7 +1,5 @@
 using VALMELOR.Foundation.Logging;
-using VALMELOR.Foundation.Threading;
 using VALMELOR.Foundation.Attributes;
-using VALMELOR.Foundation.ComponentModel;
 using VALMELOR.Foundation.Extensions;
 using VALMELOR.Foundation.IO;
 using VALMELOR.Media;
@@ -104,6 +102,10 @@ namespace VALMELOR.Logical.Native
             // The device takes ownership of the native media: Own is cleared so the wrapper does
             // not release it. _media is assigned before the type check, so a rejected value still
             // replaces it.
+            get
+            {
+                return _media;
+            }
             set
             {
                 _media = value;

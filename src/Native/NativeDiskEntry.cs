@@ -3,7 +3,6 @@ using VALMELOR.Foundation;
 using VALMELOR.Foundation.Attributes;
 using VALMELOR.Logical.Attributes;
 using VALMELOR.Logical.Extensions;
-using VALMELOR.Logical.Methods;
 namespace VALMELOR.Logical.Native
 {
     /// <summary>
@@ -121,8 +120,12 @@ namespace VALMELOR.Logical.Native
         [HiddenOnUI]
         public IDiskEntry SrcFile
         {
-            // Write-only. Only a source that is a NativeObject is linked on the native side; any
-            // other IDiskEntry is kept in the managed field alone.
+            // Only a source that is a NativeObject is linked on the native side; any other
+            // IDiskEntry is kept in the managed field alone.
+            get
+            {
+                return this._src;
+            }
             set
             {
                 this._src = value;

@@ -2,7 +2,6 @@ using System;
 using VALMELOR.Foundation;
 using VALMELOR.Logical.Attributes;
 using VALMELOR.Logical.Extensions;
-using VALMELOR.Logical.Methods;
 namespace VALMELOR.Logical.Native
 {
     /// <summary>
@@ -33,6 +32,19 @@ namespace VALMELOR.Logical.Native
             {
                 return SafeLogical.SaEntryLocationGetEndSector(Handle);
             }
+        }
+
+        public object Pack()
+        {
+            int size = 0;
+            var buf = SafeLogical.SaEntryLocationGetBytes(Handle, ref size);
+            var ba = new byte[size];
+            if (buf != IntPtr.Zero)
+            {
+                System.Runtime.InteropServices.Marshal.Copy(buf, ba, 0, size);
+                SafeLogical.SaByteArrayDestroy(buf);
+            }
+            return ba;
         }
 
         public object Unpack(object param)

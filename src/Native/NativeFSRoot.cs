@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using VALMELOR.Foundation;
 using VALMELOR.Foundation.Attributes;
-using VALMELOR.Foundation.Container;
 using VALMELOR.Logical.Attributes;
 using VALMELOR.Logical.Extensions;
 

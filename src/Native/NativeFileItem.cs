@@ -1,7 +1,6 @@
 using System;
 using VALMELOR.Foundation;
 using VALMELOR.Foundation.Attributes;
-using VALMELOR.Foundation.Enums;
 using VALMELOR.Foundation.Extensions;
 using VALMELOR.Logical.Attributes;
 using VALMELOR.Logical.Extensions;

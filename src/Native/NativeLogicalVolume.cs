@@ -2,7 +2,6 @@ using System;
 using VALMELOR.Foundation;
 using VALMELOR.Foundation.Attributes;
 using VALMELOR.Logical.Attributes;
-using VALMELOR.Logical.Methods;
 
 namespace VALMELOR.Logical.Native
 {

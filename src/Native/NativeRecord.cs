@@ -5,7 +5,6 @@ using VALMELOR.Logical;
 using VALMELOR.Logical.Attributes;
 using VALMELOR.Logical.Extensions;
 using VALMELOR.Media;
-using VALMELOR.Media.Native;
 
 namespace VALMELOR.Logical.Native
 {
@@ -38,6 +37,10 @@ namespace VALMELOR.Logical.Native
         [HiddenOnUIAttribute]
         public IFileItem? SrcFile
         {
+            get
+            {
+                return this._src;
+            }
             set
             {
                 this._src = value;

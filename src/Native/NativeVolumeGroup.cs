@@ -1,6 +1,5 @@
 using VALMELOR.Logical;
 using VALMELOR.Media;
-using VALMELOR.Media.Native;
 using VALMELOR.Foundation;
 using VALMELOR.Logical.Attributes;
 using VALMELOR.Foundation.Attributes;

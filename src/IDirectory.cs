@@ -1,0 +1,5 @@
+namespace VALMELOR.Logical;
+
+public interface IDirectory : IFileItem
+{
+}
