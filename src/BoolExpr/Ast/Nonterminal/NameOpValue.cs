@@ -49,7 +49,7 @@ namespace VALMELOR.Logical.BoolExpr.Ast.Nonterminal
                 if (v1 is string vv1)
                     v1 = vv1.ToLower();
                 var v2 = Value.Value;
-                if (v2 is string vv2 && v1.GetType().IsEnum == false)
+                if (v2 is string vv2 && v1?.GetType().IsEnum != true)
                     v2 = vv2.ToLower();
                 switch (Op)
                 {
