@@ -112,7 +112,16 @@ namespace VALMELOR.Logical.Native
 
         protected virtual void _ConvertNativeChildren(bool cacheEntry)
         {
-
+            var list = SafeLogical.SaEntryGetChildList(Handle, false);
+            var handles = Children.OfType<NativeEntry>().Select(c => c.Handle).ToList();
+            for (int i = 0; i < SafeLogical.SaEntryListCount(list); ++i)
+            {
+                var ptr = SafeLogical.SaEntryListAt(list, i);
+                var child = handles.Contains(ptr) ? null : NativeEntryFactory.GetOrCreate(ptr, cacheEntry);
+                if (child != null)
+                    AddChild(child);
+            }
+            SafeLogical.SaEntryListDestroy(list);
         }
 
         [HiddenOnUI]

@@ -126,8 +126,8 @@ namespace VALMELOR.Logical.Native
         {
             get
             {
-                // Nothing shown here assigns this field, so it reads null.
-                return _extName;
+                // Read from native on first use; null when the name has no extension.
+                return _extName ??= SafeLogical.SaFileItemGetExtName(Handle);
             }
         }
 
