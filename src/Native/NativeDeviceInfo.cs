@@ -9,8 +9,8 @@ using VALMELOR.Foundation;
 namespace VALMELOR.Logical.Native
 {
     /// <summary>
-    /// Device description whose properties, apart from ID, ImageFiles, Own and IsEmbeded, are read
-    /// and written straight through the native handle.
+    /// Device description whose properties, apart from ID, Own and IsEmbeded, are read and written
+    /// straight through the native handle.
     /// </summary>
     public class NativeDeviceInfo : IDeviceInfo, IData, NativeObject, IDisposable
     {
@@ -56,10 +56,16 @@ namespace VALMELOR.Logical.Native
         }
 
         /// <summary>
-        /// Never assigned in this class, so it stays null unless set elsewhere; callers that read
-        /// Count would throw on null.
+        /// A copy of the native image list, read on each access.
         /// </summary>
-        public IList<string> ImageFiles { get; private set; }
+        public IList<string> ImageFiles
+        {
+            get
+            {
+                var list = SafeLogical.SaDeviceInfo2GetImages(Handle);
+                return Enumerable.Range(0, SafeLogical.U16StrListCount(list)).Select(i => SafeLogical.U16StrListAt(list, i)).ToList();
+            }
+        }
 
         public bool IsSplited
         {
@@ -142,9 +148,7 @@ namespace VALMELOR.Logical.Native
         public bool ImageFromLocalFS
         {
             get { return SafeLogical.SaDeviceInfo2IsFromLocalFs(Handle); }
-            // The setter writes the ignore-FS flag rather than a from-local-FS flag, so the getter
-            // and setter address different native fields.
-            set { SafeLogical.SaDeviceInfo2SetIsIngoreFs(Handle, value); }
+            set { SafeLogical.SaDeviceInfo2SetIsFromLocalFs(Handle, value); }
         }
         [IOIgnore]
         public bool Own { 

@@ -38,6 +38,8 @@ namespace VALMELOR.Logical.Native
                     Handle = SafeLogical.SaMemoryDataCreate(null, 0);
                 }
                 SafeLogical.SaMemoryDataSet(Handle, value, value == null ? 0 : value.Length);
+                // Refreshes the length NativeEntry caches, so a later read takes the new size.
+                ItemLength = (ulong)(value == null ? 0 : value.Length);
             }
         }
     }
