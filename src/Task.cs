@@ -254,10 +254,10 @@ namespace VALMELOR.Logical
 
         public void Cancel()
         {
-            // The flag is set first so a running Execute can notice it; the pool does not
-            // overwrite CANCELLED with DONE.
-            this.Ctx.IsCancelled = true;
+            // The state is set before the flag, so a running Execute that returns on the flag
+            // leaves a CANCELLED task, which the pool does not overwrite with DONE.
             this.State = TaskState.CANCELLED;
+            this.Ctx.IsCancelled = true;
             if (TaskCanceled != null)
             {
                 TaskCanceled(this);

@@ -102,8 +102,8 @@ public class TaskTests
         bool sawCancel = false, succeeded = false;
         task = new ActionTask
         {
-            // Waits for the state, not the flag: Cancel sets the flag first, and a task returning on it races the pool.
-            Action = () => { started.Set(); sawCancel = SpinWait.SpinUntil(() => task.State == TaskState.CANCELLED, Timeout); },
+            // Returns as soon as it sees the flag, as a task should: it must still end CANCELLED, without OnSuccess.
+            Action = () => { started.Set(); sawCancel = SpinWait.SpinUntil(() => task.Ctx.IsCancelled, Timeout); },
             OnSuccess = _ => succeeded = true,
         };
         Task? canceled = null;
