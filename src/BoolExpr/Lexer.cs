@@ -195,6 +195,7 @@ namespace VALMELOR.Logical.BoolExpr
             else
             {
                 StringBuilder sb = new StringBuilder();
+                sb.Append(cc);
                 while (!eof())
                 {
                     var b = advance();

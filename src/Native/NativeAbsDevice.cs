@@ -232,6 +232,7 @@ namespace VALMELOR.Logical.Native
                         return;
                     }
                 }
+                IsOnline = true;
             }
             else if (!String.IsNullOrEmpty(deviceInfo.DevicePath))
             {

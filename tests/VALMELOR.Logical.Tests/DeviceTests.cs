@@ -102,6 +102,9 @@ public class DeviceTests
         File.Delete(img.Path);
         d.UpdateOnlineState();
         Assert.False(d.IsOnline);
+        File.WriteAllBytes(img.Path, new byte[1024]); // the image is back
+        d.UpdateOnlineState();
+        Assert.True(d.IsOnline);
 
         Assert.Throws<NotImplementedException>(() => d.DeviceInfo = DispatchProxy.Create<IDeviceInfo, NotNativeInfo>());
         var info = new NativeDeviceInfo { Description = "desc" };

@@ -27,6 +27,7 @@ public class FilterTests
     [InlineData("Name != report_2024", false)]
     [InlineData("Description inc \"ly sum\"", true)]
     [InlineData("Name re \"^\\D+_\\d+$\"", true)] // \D must stay "not a digit"
+    [InlineData("Name re .*_2024", true)] // a bare value that starts with a symbol keeps it
     [InlineData("RGB > 255", false)] // Int32, at the boundary
     [InlineData("RGB >= 255", true)]
     [InlineData("RGB < 255", false)]
