@@ -18,6 +18,7 @@ namespace VALMELOR.Logical
                 if (_bytePerSecond != value)
                 {
                     _bytePerSecond = value;
+                    OnPropertyChanged(nameof(BytesPerSecond));
                 }
             }
         }

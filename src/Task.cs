@@ -238,8 +238,7 @@ namespace VALMELOR.Logical
         }
         private string FormatFinishedTime(long second)
         {
-            // Zero, negative or oversized values produce an empty string; TimeSpan.Hours wraps
-            // past 24 hours.
+            // Zero, negative or oversized values produce an empty string; hours go past 24.
             if (second <= 0)
                 return "";
 
@@ -247,13 +246,16 @@ namespace VALMELOR.Logical
                 return "";
 
             var timeSpan = new TimeSpan(0, 0, Convert.ToInt32(second));
-            return string.Format("{0:00}:{1:00}:{2:00}", timeSpan.Hours, timeSpan.Minutes, timeSpan.Seconds);
+            return string.Format("{0:00}:{1:00}:{2:00}", (int)timeSpan.TotalHours, timeSpan.Minutes, timeSpan.Seconds);
         }
 
         #region ==--IO Operation--==
 
         public void Cancel()
         {
+            // A finished task keeps its outcome.
+            if (IsFinished())
+                return;
             // The state is set before the flag, so a running Execute that returns on the flag
             // leaves a CANCELLED task, which the pool does not overwrite with DONE.
             this.State = TaskState.CANCELLED;

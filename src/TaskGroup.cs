@@ -35,7 +35,7 @@ namespace VALMELOR.Logical
             if (Int32.TryParse(maxLeftTime.ToString(), out seconds))
             {
                 var timeSpan = new TimeSpan(0, 0, seconds);
-                EstimateRemainTime = string.Format("{0:00}:{1:00}:{2:00}", timeSpan.Hours, timeSpan.Minutes, timeSpan.Seconds);
+                EstimateRemainTime = string.Format("{0:00}:{1:00}:{2:00}", (int)timeSpan.TotalHours, timeSpan.Minutes, timeSpan.Seconds);
             }
             else EstimateRemainTime = "00:00:00";
         }

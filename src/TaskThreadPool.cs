@@ -14,9 +14,9 @@ namespace VALMELOR.Logical
         static readonly List<Thread> _workers = new List<Thread>();
 
         /// <summary>
-        /// Reads _allTasks without the lock, and finished tasks are never removed from that list.
+        /// Reads _allTasks under the lock; finished tasks are never removed from that list.
         /// </summary>
-        public static List<Task> GetActiveTask() => _allTasks.Where(x => x.State != TaskState.CANCELLED && x.State != TaskState.FAILED && x.State != TaskState.DONE).ToList();
+        public static List<Task> GetActiveTask() { lock (displock) return _allTasks.Where(x => x.State != TaskState.CANCELLED && x.State != TaskState.FAILED && x.State != TaskState.DONE).ToList(); }
 
         private static bool _CanDispatch(Task task, List<Task> activeTasks)
         {
@@ -67,7 +67,7 @@ namespace VALMELOR.Logical
                 foreach (var x in _blocked)
                 {
                     var actives = GetActiveTask();
-                    if (_CanDispatch(x, actives))
+                    if (x.State == TaskState.BLOCKED && _CanDispatch(x, actives))
                     {
                         Sched(x);
                     }
@@ -92,6 +92,7 @@ namespace VALMELOR.Logical
                     {
                         var thread = new Thread(_Loop);
                         thread.Name = $"TaskThreadPool-{i}";
+                        thread.IsBackground = true;
                         _workers.Add(thread);
                         thread.Start();
                     }
@@ -114,6 +115,9 @@ namespace VALMELOR.Logical
                     Log.d(task.Name + " starts");
                     try
                     {
+                        // A task cancelled while queued is not run; finally still completes it.
+                        if (task.State == TaskState.CANCELLED)
+                            continue;
                         task.Start = DateTime.Now;
                         // Progress is reset so the remaining-time estimate starts again from
                         // Start.
@@ -150,7 +154,14 @@ namespace VALMELOR.Logical
                     {
                         task.StopTimer();
                         Log.d(task.Name + " complete, TaskComplete will be called.");
-                        task.TaskComplete?.Invoke(task);
+                        try
+                        {
+                            task.TaskComplete?.Invoke(task);
+                        }
+                        catch (Exception ex)
+                        {
+                            Log.e(ex);
+                        }
                         Log.d(task.Name + " complete callback done.");
                         // Each completion may unblock tasks waiting on it.
                         _SchedBlockedTasks();

@@ -51,27 +51,27 @@ namespace VALMELOR.Logical
         {
             if (entry is null)
                 return;
-            // Total is bumped on both this template and its parent, so Parent must be set before
-            // entries are added.
+            // Total is bumped on both this template and its parent, if it has one.
             TargetEntrys.Add(entry);
             OnPropertyChanged("TargetCount");
             OnPropertyChanged("ChildrenCount");
             Total += 1;
-            // Parent is not null-checked here, unlike in AfterLoaded.
-            Parent.Total += 1;
+            if (Parent != null)
+                Parent.Total += 1;
             this.SetModified();
         }
         public void RemoveTargetEntry(IEntry entry)
         {
             if (entry is null)
                 return;
-            // Total is decremented even when the entry was not in the list, so the counts can
-            // drift from TargetCount.
-            TargetEntrys.Remove(entry);
+            // An entry that is not in the list changes no count.
+            if (!TargetEntrys.Remove(entry))
+                return;
             OnPropertyChanged("TargetCount");
             OnPropertyChanged("ChildrenCount");
             Total -= 1;
-            Parent.Total -= 1;
+            if (Parent != null)
+                Parent.Total -= 1;
             this.SetModified();
         }
         public void AfterLoaded()

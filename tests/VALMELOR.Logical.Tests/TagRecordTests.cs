@@ -45,7 +45,8 @@ public class TagRecordTests
 
         var orphan = new TemplateTag { TargetEntrys = new List<IEntry> { Tree.Leaf("z") } };
         orphan.AfterLoaded(); // no parent: no throw
-        Assert.Equal(1, orphan.Total);
+        orphan.AddTargetEntry(Tree.Leaf("w"));
+        Assert.Equal((2, 2), (orphan.Total, orphan.TargetCount));
     }
 
     // L = leaf record, F = folder record, T = template tag; children in parentheses.

@@ -35,7 +35,7 @@ public class TaskTests
     public void Sched_RunsActionAndFuncTasks_ToDone()
     {
         var ran = false;
-        var action = new ActionTask { Action = () => ran = true };
+        var action = new ActionTask { Action = () => ran = Thread.CurrentThread.IsBackground }; // workers must not keep a process alive
         var func = new FuncTask<int> { Func = () => 42 };
         Task? succeeded = null;
         func.OnSuccess = t => succeeded = t;
@@ -70,6 +70,7 @@ public class TaskTests
         var ranAfterGate = false;
         var after = new AfterGateTask { Action = () => ranAfterGate = gate.IsFinished() };
         var afterDone = Completion(after);
+        gate.TaskComplete = _ => throw new InvalidOperationException("callback"); // logged; blocked tasks still run
         TaskThreadPool.Sched(gate);
         Assert.True(started.Wait(Timeout));
 
@@ -121,6 +122,40 @@ public class TaskTests
     }
 
     [Fact]
+    public void Cancel_KeepsAFinishedOutcome_AndAQueuedOrBlockedTaskNeverRuns()
+    {
+        var finished = new ActionTask { Action = () => { } };
+        Run(finished);
+        var fired = false;
+        finished.TaskCanceled = _ => fired = true;
+        finished.Cancel();
+        Assert.Equal((TaskState.DONE, false), (finished.State, fired));
+
+        // Every worker busy, so the next task waits in the queue; a gate keeps the last one blocked.
+        var workers = Math.Max(1, Environment.ProcessorCount - 1);
+        var release = new ManualResetEventSlim();
+        var started = new CountdownEvent(workers);
+        var gate = new GateTask { Action = () => { started.Signal(); release.Wait(Timeout); } };
+        TaskThreadPool.Sched(gate);
+        for (var i = 1; i < workers; i++)
+            TaskThreadPool.Sched(new ActionTask { Action = () => { started.Signal(); release.Wait(Timeout); } });
+        Assert.True(started.Wait(Timeout));
+        var ran = new ManualResetEventSlim();
+        var queued = new ActionTask { Action = ran.Set };
+        var blocked = new AfterGateTask { Action = ran.Set };
+        var queuedDone = Completion(queued);
+        TaskThreadPool.Sched(queued);
+        Assert.False(TaskThreadPool.Sched(blocked));
+        queued.Cancel();
+        blocked.Cancel();
+        release.Set();
+
+        Assert.True(queuedDone.Wait(Timeout));
+        Assert.False(ran.Wait(TimeSpan.FromSeconds(1)));
+        Assert.Equal((TaskState.CANCELLED, TaskState.CANCELLED), (queued.State, blocked.State));
+    }
+
+    [Fact]
     public void TaskGroup_LowestProgressAndLongestTimeLeft()
     {
         var group = new TaskGroup();
@@ -137,6 +172,15 @@ public class TaskTests
             group.Tasks.Add(t);
         }
         Assert.Equal((30L, 3725L, "01:02:05"), Times());
+        group.Tasks[0].LeftTimeSeconds = 90061; // hours go past a day
+        Assert.Equal((30L, 90061L, "25:01:01"), Times());
+
+        var slow = new ActionTask();
+        slow.StopTimer();
+        slow.Start = DateTime.Now.AddHours(-1);
+        slow.LastUpdateProgressTime = DateTime.MinValue;
+        slow.Ctx.Pos64 = 1; // 99 more hours at this rate
+        Assert.StartsWith("99:00:0", slow.FinishedTime);
 
         group.Tasks[0].LeftTimeSeconds = long.MaxValue; // no TimeSpan of that many seconds
         group.UpdateTimes();
@@ -148,6 +192,8 @@ public class TaskTests
     {
         var task = new CopyTask();
         task.StopTimer();
+        var changed = new List<string?>();
+        task.PropertyChanged += (s, e) => changed.Add(e.PropertyName);
         task.BytesTransferred = 1000; // baseline
         task.BytesTransferred = 2000;
         Assert.Equal(0, task.BytesPerSecond);
@@ -156,5 +202,6 @@ public class TaskTests
         task.BytesTransferred = 5000;
 
         Assert.InRange(task.BytesPerSecond, 1, 4000);
+        Assert.Contains(nameof(BytesIOTask.BytesPerSecond), changed);
     }
 }
