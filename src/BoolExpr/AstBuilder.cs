@@ -102,6 +102,10 @@ namespace VALMELOR.Logical.BoolExpr
                     {
                     }
                 }
+                else if (value.Type is not (Lexer.TOKEN.TRUE or Lexer.TOKEN.FALSE))
+                {
+                    throw new InvalidBoolExprException("Invalid value: " + value.Value);
+                }
 
                 NameOpValue nov = new NameOpValue();
                 nov.Name = m_tok.Value;

@@ -178,7 +178,7 @@ namespace VALMELOR.Logical.BoolExpr
                         break;
                     if (b == '\\')
                     {
-                        if (cur() == '\"')
+                        if (!eof() && cur() == '\"')
                         {
                             sb.Append('\"');
                             advance();

@@ -15,8 +15,8 @@ namespace VALMELOR.Logical.Utils
             }
             if (x != null) return x.Equals(y);
             if (y != null) return y.Equals(x);
-            // Two nulls compare unequal here.
-            return false;
+            // Two nulls are equal.
+            return true;
         }
 
         public int GetHashCode(object obj)

@@ -34,6 +34,9 @@ public class FilterTests
     [InlineData("RGB <= 255", true)]
     [InlineData("ItemLength = 4096", true)] // UInt64
     [InlineData("IsFolder = 1", true)] // Boolean
+    [InlineData("Name != 2024", true)] // a number against a string property: its text
+    [InlineData("RGB > abc", false)] // a literal of another kind compares with nothing
+    [InlineData("Deleted = foo", false)] // an unknown enum name
     [InlineData("CheckState = ENTRY_SELECT_CHECKED", true)] // enum
     [InlineData("Deleted != NORMAL", true)]
     [InlineData("RGB = 255 or Name = x and Total = 5", true)] // and binds tighter than or
@@ -48,6 +51,7 @@ public class FilterTests
     [Theory]
     [InlineData("Name ~ x")] // unknown operator
     [InlineData("= x")] // no property name
+    [InlineData("Name = = x")] // no value
     public void Filter_InvalidExpression_Throws(string expr)
     {
         Assert.Throws<InvalidBoolExprException>(() => new AstBuilder(expr).Build());
@@ -56,6 +60,7 @@ public class FilterTests
     // A property that has no value (null, or no such property) cannot match: the node is false.
     [Theory]
     [InlineData("AppName inc x")]
+    [InlineData("AppName re x")]
     [InlineData("NoSuchProp = x")]
     [InlineData("Total = 99999999999999999999")] // number too big for a long
     public void Filter_MissingValue_IsFalse(string expr)

@@ -81,6 +81,8 @@ namespace VALMELOR.Logical.BoolExpr.Ast.Nonterminal
 
                         return (v1.ToString().IndexOf(v2.ToString()) != -1);
                     case "re":
+                        if (v1 == null)
+                            return false;
                         if (v1 is byte[] bb1)
                         {
                             var sb = new StringBuilder(bb1.Length * 2);
@@ -115,7 +117,10 @@ namespace VALMELOR.Logical.BoolExpr.Ast.Nonterminal
             return false;
         }
 
-        private int _SafeCompare(object left, object right)
+        /// <summary>
+        /// Null where the literal is of a kind the value cannot be compared with, so only != holds.
+        /// </summary>
+        private int? _SafeCompare(object left, object right)
         {
             if (left is byte[] bb)
             {
@@ -128,41 +133,46 @@ namespace VALMELOR.Logical.BoolExpr.Ast.Nonterminal
                 left = sb.ToString();
             }
 
+            // A number is compared with a string value as its text.
+            if (left is string && right is Int64)
+                right = right.ToString();
             var comparable = left as IComparable;
-            // Enums support only equality. Any mismatch returns 1, so < and > do not order enum
+            // Enums support only equality. Any other name returns 1, so < and > do not order enum
             // values.
             if (left.GetType().IsEnum)
             {
-                if (!left.Equals(Enum.Parse(left.GetType(), right as string ?? "")))
+                if (!Enum.TryParse(left.GetType(), right as string, out var named))
+                    return null;
+                if (!left.Equals(named))
                     return 1;
                 return 0;
             }
 
             if (left is DateTime dtLeft)
             {
-                return dtLeft.CompareTo(DateTime.Parse(right as string ?? ""));
+                if (!DateTime.TryParse(right as string, out var dtRight))
+                    return null;
+                return dtLeft.CompareTo(dtRight);
             }
 
-            // The Int64 literal is narrowed to the property's own type before comparing. For
-            // example, 300 against a byte property is cast to 44.
+            // Any other value takes a literal of its own kind: a number for a number, text for
+            // text.
+            if (right is string && left is not (string or bool))
+                return null;
+            // Smaller integer values are widened to the Int64 literal, so 300 stays above every
+            // byte, and a negative literal stays below every UInt64.
             switch (Type.GetTypeCode(left.GetType()))
             {
                 case TypeCode.Byte:
-                    return comparable.CompareTo((byte)(Int64)right);
                 case TypeCode.SByte:
-                    return comparable.CompareTo((SByte)(Int64)right);
                 case TypeCode.UInt16:
-                    return comparable.CompareTo((UInt16)(Int64)right);
                 case TypeCode.UInt32:
-                    return comparable.CompareTo((UInt32)(Int64)right);
-                case TypeCode.UInt64:
-                    return comparable.CompareTo((UInt64)(Int64)right);
                 case TypeCode.Int16:
-                    return comparable.CompareTo((Int16)(Int64)right);
                 case TypeCode.Int32:
-                    return comparable.CompareTo((Int32)(Int64)right);
                 case TypeCode.Int64:
-                    return comparable.CompareTo((Int64)right);
+                    return Convert.ToInt64(left).CompareTo((Int64)right);
+                case TypeCode.UInt64:
+                    return (Int64)right < 0 ? 1 : comparable.CompareTo((UInt64)(Int64)right);
                 case TypeCode.Double:
                     return comparable.CompareTo((double)(Int64)right);
                 case TypeCode.Single:
@@ -171,7 +181,7 @@ namespace VALMELOR.Logical.BoolExpr.Ast.Nonterminal
                     // Convert.ToBoolean on an Int64 treats any nonzero value as true.
                     return comparable.CompareTo(Convert.ToBoolean(right));
                 default:
-                    return comparable.CompareTo(right);
+                    return right.GetType() == left.GetType() ? comparable.CompareTo(right) : null;
             }
         }
 
