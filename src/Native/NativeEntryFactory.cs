@@ -31,8 +31,7 @@ namespace VALMELOR.Logical.Native
         }
 
         /// <summary>
-        /// Keyed by native entry ID. Every access here goes through a lock on this dictionary,
-        /// except GetById.
+        /// Keyed by native entry ID. Every access here goes through a lock on this dictionary.
         /// </summary>
         static Dictionary<int, NativeEntry> _allNativeEntries = new Dictionary<int, NativeEntry>();
 
@@ -111,9 +110,12 @@ namespace VALMELOR.Logical.Native
 
         public static NativeEntry GetById(int id)
         {
-            if(_allNativeEntries.TryGetValue(id, out var ne))
+            lock (_allNativeEntries)
             {
-                return ne;
+                if(_allNativeEntries.TryGetValue(id, out var ne))
+                {
+                    return ne;
+                }
             }
             return null;
         }

@@ -26,10 +26,8 @@ namespace VALMELOR.Logical.Native
         {
             get
             {
-                // The epoch is converted to local time, and the result is converted again, so this
-                // can shift by the UTC offset.
-                var dtStart = TimeZone.CurrentTimeZone.ToLocalTime(
-                   new DateTime(1970, 1, 1));
+                // Seconds since the UTC epoch, converted to local time with the offset of that time.
+                var dtStart = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
                 var lTime = SafeLogical.SaGetLogicalVolumeCreateTimeStamp(Handle);
                 return dtStart.AddSeconds(lTime).ToLocalTime();
             }

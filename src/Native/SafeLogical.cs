@@ -434,11 +434,8 @@ namespace VALMELOR.Logical.Native
 		public static extern void SaFileItemSetDescription(nint handle, 
 			[MarshalAs(UnmanagedType.CustomMarshaler, MarshalTypeRef = typeof(StringToNativeUTF16))] string description);
 
-		/// <summary>
-		/// No MarshalAs on this return, so it is read as a four-byte BOOL. Every other bool getter
-		/// here uses I1.
-		/// </summary>
 		[DllImport("saapi.dll", EntryPoint = "SaFileIsUnallocatedClusters")]
+		[return: MarshalAs(UnmanagedType.I1)]
 		public static extern bool SaFileIsUnallocatedClusters(nint fi);
 		#endregion
 

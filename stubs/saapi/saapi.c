@@ -403,7 +403,7 @@ SA_API u16 *SaFileItemGetExtName(sa_entry *e)
     return e->ext;
 }
 
-SA_API int SaFileIsUnallocatedClusters(sa_entry *e) { (void)e; return 0; }
+SA_API bool SaFileIsUnallocatedClusters(sa_entry *e) { (void)e; return false; }
 
 /* Writes the entry's bytes to path (UTF-16). */
 SA_API void SaFileItemExportTempFile(sa_entry *e, const u16 *path)
