@@ -63,14 +63,14 @@ namespace VALMELOR.Logical.Extensions
 
         public static bool IsCommonDoc(this IFile file)
         {
-            // IndexOf matches substrings, so an extension like "do" or "x" also matches. A
-            // PossibleExtName, when present, takes priority over ExtName.
+            // Only a whole listed extension matches. A PossibleExtName, when present, takes
+            // priority over ExtName.
             const string exts = "doc/docx/ppt/pptx/xls/xlsx/pdf/wpf/et/dps/dpt/pps/pot";
             if (!string.IsNullOrEmpty(file.PossibleExtName))
-                return (exts.IndexOf(file.PossibleExtName.ToLower()) != -1);
+                return exts.Split('/').Contains(file.PossibleExtName.ToLower());
             if (string.IsNullOrEmpty(file.ExtName))
                 return false;
-            return (exts.IndexOf(file.ExtName.ToLower()) != -1);
+            return exts.Split('/').Contains(file.ExtName.ToLower());
         }
 
         /// <summary>
@@ -107,22 +107,22 @@ namespace VALMELOR.Logical.Extensions
 
         public static bool IsCompressed(this IFile file)
         {
-            const string cmpExts = "7z/bz/zip/tar/wim/xz/zip/cab/iso/rar";
+            const string cmpExts = "7z/bz/zip/tar/tgz/wim/xz/zip/cab/iso/rar";
             if (!string.IsNullOrEmpty(file.PossibleExtName))
-                return (cmpExts.IndexOf(file.PossibleExtName.ToLower()) != -1);
+                return cmpExts.Split('/').Contains(file.PossibleExtName.ToLower());
             if (string.IsNullOrEmpty(file.ExtName))
                 return false;
-            return (cmpExts.IndexOf(file.ExtName.ToLower()) != -1);
+            return cmpExts.Split('/').Contains(file.ExtName.ToLower());
         }
 
         public static bool IsImage(this IFile file)
         {
-            const string imageExts = "jpg/jpeg/bmp/png/gif/tiff/tif/tgz/webp";
+            const string imageExts = "jpg/jpeg/bmp/png/gif/tiff/tif/webp";
             if (!string.IsNullOrEmpty(file.PossibleExtName))
-                return (imageExts.IndexOf(file.PossibleExtName.ToLower()) != -1);
+                return imageExts.Split('/').Contains(file.PossibleExtName.ToLower());
             if (string.IsNullOrEmpty(file.ExtName))
                 return false;
-            return (imageExts.IndexOf(file.ExtName.ToLower()) != -1);
+            return imageExts.Split('/').Contains(file.ExtName.ToLower());
         }
     }
 }

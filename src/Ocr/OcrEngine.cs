@@ -139,6 +139,7 @@ namespace VALMELOR.Logical.Ocr
                 // are then partly overridden below.
                 Marshal.StructureToPtr(initInfo, intPtrInit, false);
                 OcrEngine.BPOcrPrepare(intPtrInit);
+                initInfo = Marshal.PtrToStructure<QM_OCR_INIT_INFO>(intPtrInit);
                 initInfo.OcrParam.max_side_len = 4000;
                 initInfo.OcrParam.det_db_unclip_ratio = 1.2f;
                 initInfo.OcrParam.det_db_box_thresh = 0.3f;
@@ -152,8 +153,9 @@ namespace VALMELOR.Logical.Ocr
                 // writing the new values.
                 Marshal.StructureToPtr(initInfo, intPtrInit, true);
                 var ret = OcrEngine.BPOcrInit(intPtrInit);
-                // The init buffer is released right after BPOcrInit returns, so the native side
-                // must not keep the pointer.
+                // The init buffer and its string are released right after BPOcrInit returns, so
+                // the native side must not keep the pointer.
+                Marshal.DestroyStructure<QM_OCR_INIT_INFO>(intPtrInit);
                 Marshal.FreeHGlobal(intPtrInit);
                 return ret;
             }

@@ -1,6 +1,7 @@
 using VALMELOR.Foundation.Logging;
 using System;
 using System.Runtime.InteropServices;
+using System.Text;
 
 namespace VALMELOR.Logical.Text
 {
@@ -37,23 +38,22 @@ namespace VALMELOR.Logical.Text
     public class TextExtractor
     {
         /// <summary>
-        /// Returns the text from the last callback that delivered data, or an empty string if none
-        /// did; the status code is ignored.
+        /// Returns the text from the last callback that delivered data, decoded as the status
+        /// names, or an empty string if none did.
         /// </summary>
         public static string Extract(byte[] filebuf)
         {
             string rstr = "";
-            MousikTextExtractor.TextExtract(filebuf, filebuf.Length, delegate (IntPtr data, int len)
+            byte[]? bytes = null;
+            var status = MousikTextExtractor.TextExtract(filebuf, filebuf.Length, delegate (IntPtr data, int len)
             {
                 if (data != IntPtr.Zero && len > 0)
                 {
                     try
                     {
-                        // Reads up to the first zero byte with the ANSI code page, so len is not
-                        // used and text after a zero byte is lost.
-                        string? str = Marshal.PtrToStringAnsi(data);
-                        if(str != null)
-                            rstr = str;
+                        // All len bytes are kept, zero bytes included.
+                        bytes = new byte[len];
+                        Marshal.Copy(data, bytes, 0, len);
                     }
                     catch(Exception e)
                     {
@@ -61,6 +61,17 @@ namespace VALMELOR.Logical.Text
                     }
                 }
             });
+            if (bytes != null)
+            {
+                Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
+                var encoding = status switch
+                {
+                    MousikTextExtractor.QM_TE_STATUS.QTS_UTF16 => Encoding.Unicode,
+                    MousikTextExtractor.QM_TE_STATUS.QTS_GBK => Encoding.GetEncoding(936),
+                    _ => Encoding.UTF8,
+                };
+                rstr = encoding.GetString(bytes);
+            }
             return rstr;
         }
     }

@@ -91,6 +91,19 @@ public class UnpackTests
     }
 
     [Fact]
+    public void Unpack_Tgz_IsAnArchiveNotAnImage()
+    {
+        var ms = new MemoryStream();
+        using (var w = new TarWriter(new GZipStream(ms, CompressionLevel.Fastest, leaveOpen: true)))
+            w.WriteEntry(new UstarTarEntry(TarEntryType.RegularFile, "a.txt") { DataStream = new MemoryStream("alpha"u8.ToArray()) });
+        using var m = new Mounted(("x.tgz", ms.ToArray()), ("y.gz", ms.ToArray()));
+        var tgz = m.File("x.tgz");
+        Assert.Equal((false, false, true), (m.File("y.gz").IsImage(), tgz.IsImage(), tgz.IsCompressed()));
+        var a = Assert.IsType<NativeBlobFile>(Mounted.Child(tgz.Unpack(m.Cd)!, "a.txt"));
+        Assert.Equal("alpha", Encoding.UTF8.GetString(a.ReadAllBytes()));
+    }
+
+    [Fact]
     public void IsCompressed_PossibleExtNameWinsOverTheName()
     {
         using var m = new Mounted(("data.bin", ZipBytes), ("x.zip", ZipBytes));
