@@ -141,9 +141,9 @@ namespace VALMELOR.Logical
                 return _children[index];
         }
 
-        public IEnumerable<IEntry> GetChild(Func<IEntry, bool> predict) => Children.Where(predict).ToList();
+        public IEnumerable<IEntry> GetChild(Func<IEntry, bool> predicate) => Children.Where(predicate).ToList();
 
-        public IEntry GetFirstChild(Func<IEntry, bool> predict) => Children.FirstOrDefault(predict);
+        public IEntry GetFirstChild(Func<IEntry, bool> predicate) => Children.FirstOrDefault(predicate);
 
         public void ForEachChild(Func<IEntry, bool> cb)
         {

@@ -28,8 +28,8 @@ public interface IChildList<T>
 
     IEnumerable<T> Children { get; }
     T GetChildAt(int index);
-    IEnumerable<T> GetChild(Func<T, bool> predict);
-    T GetFirstChild(Func<T, bool> predict);
+    IEnumerable<T> GetChild(Func<T, bool> predicate);
+    T GetFirstChild(Func<T, bool> predicate);
     /// <summary>
     /// The callback returns bool, letting the walk be stopped early.
     /// </summary>

@@ -137,7 +137,7 @@ namespace VALMELOR.Logical.Native
 
 
 		[DllImport("saapi.dll", EntryPoint = "SaAbsDeviceSetMedia")]
-		public static extern void SaAbsDeviceSetMedia(nint ptr, nint media);
+		public static extern void SaAbsDeviceSetMedia(nint device, nint media);
 		[DllImport("saapi.dll", EntryPoint = "SaAbsDeviceSetDeviceInfo")]
 		public static extern void SaAbsDeviceSetDeviceInfo(nint device, nint info);
 		/// <summary>
@@ -164,13 +164,13 @@ namespace VALMELOR.Logical.Native
 		public static extern ushort SaVolumeGetBytesPerSector(nint vol);
 
 		/// <summary>
-		/// Despite the parameter name vol, this works on any file item handle, including volumes.
+		/// Works on any file item handle, including volumes.
 		/// </summary>
 		[DllImport("saapi.dll", EntryPoint = "SaFileItemGetPassword")]
 		[return: MarshalAs(UnmanagedType.CustomMarshaler, MarshalTypeRef = typeof(NativeUTF16ToString))]
-		public static extern string SaFileItemGetPassword(nint vol);
+		public static extern string SaFileItemGetPassword(nint item);
 		[DllImport("saapi.dll", EntryPoint = "SaFileItemSetPassword")]
-		public static extern void SaFileItemSetPassword(nint vol,[MarshalAs(UnmanagedType.CustomMarshaler,MarshalTypeRef =typeof(StringToNativeUTF16))]string password);
+		public static extern void SaFileItemSetPassword(nint item,[MarshalAs(UnmanagedType.CustomMarshaler,MarshalTypeRef =typeof(StringToNativeUTF16))]string password);
 
 		[DllImport("saapi.dll", EntryPoint = "SaFileItemSetFileID")]
 		public static extern void SaFileItemSetFileID(nint item, ulong fileId);
@@ -201,13 +201,13 @@ namespace VALMELOR.Logical.Native
 		/// round-trip through a plain cast.
 		/// </summary>
 		[DllImport("saapi.dll", EntryPoint = "SaFileItemGetCreateTime")]
-		public static extern ulong SaFileItemGetCreateTime(nint list);
+		public static extern ulong SaFileItemGetCreateTime(nint item);
 
 		[DllImport("saapi.dll", EntryPoint = "SaFileItemSetCreateTime")]
-		public static extern void SaFileItemSetCreateTime(nint list,long value);
+		public static extern void SaFileItemSetCreateTime(nint item,long value);
 
 		[DllImport("saapi.dll", EntryPoint = "SaFileItemGetModifyTime")]
-		public static extern ulong SaFileItemGetModifyTime(nint list);
+		public static extern ulong SaFileItemGetModifyTime(nint item);
 
 		/// <summary>
 		/// Unlike SaFileItemSetCreateTime, this setter declares a ulong return.
@@ -216,7 +216,7 @@ namespace VALMELOR.Logical.Native
 		public static extern ulong SaFileItemSetModifyTime(nint file,long value);
 
 		[DllImport("saapi.dll", EntryPoint = "SaFileItemGetAccessTime")]
-		public static extern ulong SaFileItemGetAccessTime(nint list);
+		public static extern ulong SaFileItemGetAccessTime(nint item);
 
 		[DllImport("saapi.dll", EntryPoint = "SaFileItemSetAccessTime")]
 		public static extern ulong SaFileItemSetAccessTime(nint file,long value);
@@ -228,13 +228,13 @@ namespace VALMELOR.Logical.Native
 		public static extern nint SaVolGroupGetSubLogicalVolumes(nint vg);
 
 		[DllImport("saapi.dll", EntryPoint = "SaLogicalVolumeGetSubVolumes")]
-		public static extern nint SaLogicalVolumeGetSubVolumes(nint vg);
+		public static extern nint SaLogicalVolumeGetSubVolumes(nint lv);
 
 		[DllImport("saapi.dll", EntryPoint = "SaLogicalVolumeListCount")]
 		public static extern int SaLogicalVolumeListCount(nint lvlst);
 
 		[DllImport("saapi.dll", EntryPoint = "SaVolumeGroupListCount")]
-		public static extern int SaVolumeGroupListCount(nint fsroot);
+		public static extern int SaVolumeGroupListCount(nint list);
 
 		[DllImport("saapi.dll", EntryPoint = "SaGetLogicalVolumeName")]
 		[return: MarshalAs(UnmanagedType.CustomMarshaler, MarshalTypeRef = typeof(NativeUTF16ToString))]
@@ -264,20 +264,19 @@ namespace VALMELOR.Logical.Native
 		public static extern nint SaCreateLVMVolumeGroup(nint pFsRoot);
 
 		[DllImport("saapi.dll", EntryPoint = "SaVolumeListCount")]
-		public static extern int SaVolumeListCount(nint absDevice);
+		public static extern int SaVolumeListCount(nint list);
 
 		/// <summary>
-		/// Despite the parameter name, this takes the list from SaDeviceGetSubVolumes. The index
-		/// range is 0 to SaVolumeListCount - 1.
+		/// Takes the list from SaDeviceGetSubVolumes. The index range is 0 to SaVolumeListCount - 1.
 		/// </summary>
 		[DllImport("saapi.dll", EntryPoint = "SaVolumeListAt")]
-		public static extern nint SaVolumeListAt(nint absDevice, int index);
+		public static extern nint SaVolumeListAt(nint list, int index);
 
 		/// <summary>
 		/// The index range is 0 to SaVolumeGroupListCount - 1 on the same list handle.
 		/// </summary>
 		[DllImport("saapi.dll", EntryPoint = "SaVolumeGroupListAt")]
-		public static extern nint SaVolumeGroupListAt(nint fsroot, int index);
+		public static extern nint SaVolumeGroupListAt(nint list, int index);
 
 		/// <summary>
 		/// The index range is 0 to SaLogicalVolumeListCount - 1.
@@ -288,7 +287,7 @@ namespace VALMELOR.Logical.Native
 		/// The entry handle must not be used after this call.
 		/// </summary>
 		[DllImport("saapi.dll", EntryPoint = "SaEntryDestroy")]
-		public static extern nint SaEntryDestroy(nint absDevice);
+		public static extern nint SaEntryDestroy(nint entry);
 
 		/// <summary>
 		/// Hands out IDs from the native counter. SaEntrySetMaxID moves that counter, so restoring
@@ -498,19 +497,19 @@ namespace VALMELOR.Logical.Native
 		public static extern int SaEntryListAdd(nint list, nint entry);
 
 		[DllImport("saapi.dll", EntryPoint = "SaEntryListCount")]
-		public static extern int SaEntryListCount(nint entry);
+		public static extern int SaEntryListCount(nint list);
 
 		/// <summary>
 		/// The index range is 0 to SaEntryListCount - 1.
 		/// </summary>
 		[DllImport("saapi.dll", EntryPoint = "SaEntryListAt")]
-		public static extern nint SaEntryListAt(nint entry, int index);
+		public static extern nint SaEntryListAt(nint list, int index);
 
 		/// <summary>
 		/// The list handle must not be used after this call.
 		/// </summary>
 		[DllImport("saapi.dll", EntryPoint = "SaEntryListDestroy")]
-		public static extern void SaEntryListDestroy(nint entry);
+		public static extern void SaEntryListDestroy(nint list);
 		#endregion
 
 		#region ProgressWithCancel
@@ -674,7 +673,7 @@ namespace VALMELOR.Logical.Native
 		/// SaEntryLocationGetBytes, round-tripped for persistence.
 		/// </summary>
 		[DllImport("saapi.dll", EntryPoint = "SaEntryLocationFromBytes")]
-		public static unsafe extern nint SaEntryLocationFromBytes(nint diskEntry, byte* buf, int length);
+		public static unsafe extern nint SaEntryLocationFromBytes(nint loc, byte* buf, int length);
 
 		[DllImport("saapi.dll", EntryPoint = "SaEntryLocationGetBeginSector")]
 		public static extern ulong SaEntryLocationGetBeginSector(nint loc);
@@ -736,20 +735,20 @@ namespace VALMELOR.Logical.Native
 		[DllImport("saapi.dll", EntryPoint = "SaDeviceInfo2GetImages")]
 		public static extern nint SaDeviceInfo2GetImages(nint obj);
 		[DllImport("saapi.dll", EntryPoint = "U16StrListDestroy")]
-		public static extern void U16StrListDestroy(nint obj);
+		public static extern void U16StrListDestroy(nint list);
 
 		[DllImport("saapi.dll", EntryPoint = "U16StrListCount")]
-		public static extern int U16StrListCount(nint u);
+		public static extern int U16StrListCount(nint list);
 
 		/// <summary>
 		/// Valid indices run from 0 to U16StrListCount - 1.
 		/// </summary>
 		[DllImport("saapi.dll", EntryPoint = "U16StrListAt")]
 		[return: MarshalAs(UnmanagedType.CustomMarshaler, MarshalTypeRef = typeof(NativeUTF16ToString))]
-		public static extern string U16StrListAt(nint u, int index);
+		public static extern string U16StrListAt(nint list, int index);
 		[DllImport("saapi.dll", EntryPoint = "SaDeviceInfo2AddImage")]
 		public static extern void SaDeviceInfo2AddImage(nint obj, 
-			[MarshalAs(UnmanagedType.CustomMarshaler,MarshalTypeRef = typeof(StringToNativeUTF16))]string iamge);
+			[MarshalAs(UnmanagedType.CustomMarshaler,MarshalTypeRef = typeof(StringToNativeUTF16))]string image);
 		[DllImport("saapi.dll", EntryPoint = "SaDeviceInfo2IsSplited")]
 		[return: MarshalAs(UnmanagedType.I1)]
 		public static extern bool SaDeviceInfo2IsSplited(nint obj);
@@ -919,12 +918,12 @@ namespace VALMELOR.Logical.Native
 
 		#region FilePath
 		/// <summary>
-		/// Release with SaFilePathDestroy. recuse goes out as a four-byte BOOL.
+		/// Release with SaFilePathDestroy. recurse goes out as a four-byte BOOL.
 		/// </summary>
 		[DllImport("saapi.dll", EntryPoint = "SaFilePathCreate")]
 		public static extern nint SaFilePathCreate(
 			[MarshalAs(UnmanagedType.CustomMarshaler,MarshalTypeRef = typeof(StringToNativeUTF16))]
-			string path, bool recuse);
+			string path, bool recurse);
 
 		[DllImport("saapi.dll", EntryPoint = "SaFilePathDestroy")]
 		public static extern void SaFilePathDestroy(nint filepath);
@@ -1064,7 +1063,7 @@ namespace VALMELOR.Logical.Native
 		[DllImport("saapi.dll", EntryPoint = "SaMemoryDataSet")]
 		public static extern nint SaMemoryDataSet(nint handle,[MarshalAs(UnmanagedType.CustomMarshaler,MarshalTypeRef = typeof(ByteArrayToNative))]byte[] bytes, int length);
 
-		#region Compund Data
+		#region Compound Data
 		[DllImport("saapi.dll", EntryPoint = "SaCompoundDataCreate")]
 		public static extern nint SaCompoundDataCreate(
 			[MarshalAs(UnmanagedType.CustomMarshaler,MarshalTypeRef = typeof(StringToNativeUTF16))]
@@ -1121,7 +1120,7 @@ namespace VALMELOR.Logical.Native
 		/// prog is a progress handle from SaProgressWithCancelCreate.
 		/// </summary>
 		[DllImport("saapi.dll", EntryPoint = "SaGetDecompressRoot")]
-		public static extern nint SaGetDecompressRoot(nint entry, nint compundData, nint prog);
+		public static extern nint SaGetDecompressRoot(nint entry, nint compoundData, nint prog);
 
 		[DllImport("saapi.dll", EntryPoint = "SaParseCompundDoc")]
 		public static extern nint SaParseCompundDoc(nint doc);
