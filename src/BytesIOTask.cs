@@ -48,7 +48,7 @@ namespace VALMELOR.Logical
                             // Unsigned subtraction wraps around if the byte count ever goes
                             // backwards.
                             var byteio = value - _lastTimeBytesTransferred;
-                            BytesPerSecond = (byteio / 1.0 * 1000) / timespan.TotalMilliseconds;
+                            BytesPerSecond = byteio * 1000.0 / timespan.TotalMilliseconds;
                             _lastTimeByteTransferChanged = DateTime.Now;
                             _lastTimeBytesTransferred = value;
                         }

@@ -220,7 +220,6 @@ namespace VALMELOR.Logical
 
         private long CalcLeftSeconds()
         {
-            var pos = this.Ctx.Pos64;
             var sec = DateTime.Now - this.Start;
             if (sec.TotalSeconds > 0)
             {
@@ -231,7 +230,7 @@ namespace VALMELOR.Logical
                 // At 0% there is no rate yet, so each remaining percent is assumed to take as long
                 // as all the elapsed time so far.
                 if (this.Ctx.Pos64 == 0)
-                    return (long)(left * (sec.TotalSeconds / 1.0));
+                    return (long)(left * sec.TotalSeconds);
                 return (long)(left * (sec.TotalSeconds / this.Ctx.Pos64));
             }
             return 0;

@@ -138,7 +138,7 @@ namespace VALMELOR.Logical
                                 // Errors thrown by OnSuccess are logged and do not fail the task.
                                 Log.e(ex);
                             }
-                        };
+                        }
                         task.Ctx.Pos64 = 100;
                         task.LeftTimeSeconds = 0;
                         task.End = DateTime.Now;

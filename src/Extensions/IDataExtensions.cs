@@ -15,12 +15,12 @@ namespace VALMELOR.Logical.Extensions
         /// </summary>
         public static bool IsSaved(this IData entry)
         {
-            return ((int)entry.IOState & (int)IOState.SAVED) != 0;
+            return (entry.IOState & IOState.SAVED) != 0;
         }
 
         public static bool IsNew(this IData entry)
         {
-            return ((int)entry.IOState & (int)IOState.NEW) != 0;
+            return (entry.IOState & IOState.NEW) != 0;
         }
 
         public static void SetSaving(this IData entry)
@@ -37,12 +37,12 @@ namespace VALMELOR.Logical.Extensions
 
         public static bool IsSaving(this IData entry)
         {
-            return ((int)entry.IOState & (int)IOState.SAVING) != 0;
+            return (entry.IOState & IOState.SAVING) != 0;
         }
 
         public static bool IsModified(this IData entry)
         {
-            return ((int)entry.IOState & (int)IOState.MODIFIED) != 0;
+            return (entry.IOState & IOState.MODIFIED) != 0;
         }
 
 

@@ -84,8 +84,7 @@ namespace VALMELOR.Logical.Extensions
         public static ulong TotalLength(this IEntry entry, bool isChecked, bool isIncludeSlackSpace)
         {
             ulong totalSize = 0;
-            var chs = entry.Enumerate(true);
-            foreach (var e in chs)
+            foreach (var e in entry.Enumerate(true))
             {
                 if (!isChecked || e.CheckState == ENTRY_SELECT_STATE.ENTRY_SELECT_CHECKED)
                     if (e is IFileItem fi)
@@ -113,8 +112,7 @@ namespace VALMELOR.Logical.Extensions
 
         public static void CheckedCount(this IEntry entry, bool isChecked, ref long nDirectoryCount, ref long nFileCount)
         {
-            var chs = entry.Enumerate(true);
-            foreach (var e in chs)
+            foreach (var e in entry.Enumerate(true))
             {
                 if (!isChecked || e.CheckState == ENTRY_SELECT_STATE.ENTRY_SELECT_CHECKED)
                 {
@@ -195,8 +193,7 @@ namespace VALMELOR.Logical.Extensions
         public static IEnumerable<IEntry> Enumerate(this IEntry entry, bool includeSelf = false)
         {
             if (includeSelf) yield return entry;
-            var chs = entry.Children;
-            foreach (var e in chs)
+            foreach (var e in entry.Children)
             {
                 yield return e;
                 foreach (var ae in Enumerate(e, false))
@@ -208,8 +205,7 @@ namespace VALMELOR.Logical.Extensions
 
         public static bool ContainsChild(this IEntry entry, int id)
         {
-            var chs = entry.Enumerate(false);
-            foreach (var ch in chs)
+            foreach (var ch in entry.Enumerate(false))
             {
                 if (ch.ID == id)
                     return true;
@@ -257,8 +253,8 @@ namespace VALMELOR.Logical.Extensions
                 // become a picture stream and everything else becomes text.
                 if (!string.IsNullOrEmpty(vv?.ToString()))
                 {
-                    if (vv is byte[])
-                        props.Add(def, new PropValue() { Picture = new MemoryStream(vv as byte[] ?? new byte[0]) });
+                    if (vv is byte[] bytes)
+                        props.Add(def, new PropValue() { Picture = new MemoryStream(bytes) });
                     else
                         props.Add(def, new PropValue() { Text = vv?.ToString() });
                 }
@@ -269,8 +265,7 @@ namespace VALMELOR.Logical.Extensions
 
         public static IEntry? GetEntryByName(this IEntry parent, string strName)
         {
-            var es = parent.Enumerate(false);
-            foreach (var e in es)
+            foreach (var e in parent.Enumerate(false))
             {
                 if (e.Name.ToLower() == strName.ToLower())
                     return e;
@@ -294,14 +289,13 @@ namespace VALMELOR.Logical.Extensions
                     break;
             }
 
-            var sb1 = new StringBuilder();
+            var sb = new StringBuilder();
             while (stks.Count > 0)
             {
-                var n = stks.Pop();
-                sb1.Append("/" + n);
+                sb.Append("/" + stks.Pop());
             }
 
-            return sb1.ToString();
+            return sb.ToString();
         }
 
         public static byte[] ReadAllBytes(this IEntry entry)

@@ -45,7 +45,7 @@ namespace VALMELOR.Logical.Native
         {
             // Property slot 0; all ones is returned if the native call leaves the value unchanged.
             get { 
-                UInt64 ret = 0xFFFFFFFFFFFFFFFF;
+                UInt64 ret = UInt64.MaxValue;
                 SafeLogical.SaEntryGetUInt64Prop(Handle, 0, ref ret);
                 return ret;
             }
@@ -57,7 +57,7 @@ namespace VALMELOR.Logical.Native
             // Property slot 1; if the native call leaves the value unchanged, the all-ones default
             // reads as unlocked.
             get {
-                UInt64 ret = 0xFFFFFFFFFFFFFFFF;
+                UInt64 ret = UInt64.MaxValue;
                 SafeLogical.SaEntryGetUInt64Prop(Handle, 1, ref ret);
                 return ret != 0;
             }

@@ -287,9 +287,9 @@ namespace VALMELOR.Logical.Native
             {
                 this.Media = MediaFactory.CreateByMediaFiles(this.DeviceInfo.ImageFiles);
             }
-            else if(this.DeviceInfo is NativeObject)
+            else if(this.DeviceInfo is NativeObject native)
             {
-                this.Media = MediaFactory.CreateByDeviceInfo2(((NativeObject)this.DeviceInfo).Handle);
+                this.Media = MediaFactory.CreateByDeviceInfo2(native.Handle);
             }
         }
 

@@ -129,10 +129,9 @@ namespace VALMELOR.Logical.Native
             set
             {
                 this._src = value;
-                if (_src is NativeObject)
+                if (_src is NativeObject native)
                 {
-                    var rh = (_src as NativeObject).Handle;
-                    SafeLogical.SaDiskEntrySetSrcFile(Handle, rh);
+                    SafeLogical.SaDiskEntrySetSrcFile(Handle, native.Handle);
                 }
             }
         }

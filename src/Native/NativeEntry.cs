@@ -22,7 +22,7 @@ namespace VALMELOR.Logical.Native
 
         }
 
-        private ENTRYTYPE _entryType = 0;
+        private ENTRYTYPE _entryType = ENTRYTYPE.ENTRY_TYPE_UNKNOWN;
         private string _name = null;
         private IntPtr _handle = IntPtr.Zero;
 
@@ -67,10 +67,10 @@ namespace VALMELOR.Logical.Native
             _ConvertNativeChildren(cacheEntry);
             foreach (var i in Children)
             {
-                if (i is NativeEntry)
+                if (i is NativeEntry ne)
                 {
-                    (i as NativeEntry).Parent = this;
-                    (i as NativeEntry).RebuildTree(cacheEntry);
+                    ne.Parent = this;
+                    ne.RebuildTree(cacheEntry);
                 }
                 else
                 {
@@ -85,9 +85,8 @@ namespace VALMELOR.Logical.Native
             // adds the same children again, because nothing here checks for existing links.
             foreach (var i in Children)
             {
-                if (i is NativeEntry)
+                if (i is NativeEntry ne)
                 {
-                    var ne = (i as NativeEntry);
                     SafeLogical.SaEntryAddChild(Handle, ne.Handle);
                     ne.RebuildNativeTree();
                 }
@@ -131,7 +130,7 @@ namespace VALMELOR.Logical.Native
             {
                 // Zero means "not read yet", so an entry whose native type really is zero is
                 // queried again on every access.
-                if (_entryType == 0)
+                if (_entryType == ENTRYTYPE.ENTRY_TYPE_UNKNOWN)
                     _entryType = SafeLogical.SaEntryGetType(Handle);
                 return _entryType;
             }
@@ -275,8 +274,7 @@ namespace VALMELOR.Logical.Native
                 {
                     // buf is pinned only for the duration of the call. The length is not checked
                     // against buf.Length, so the caller must keep len <= buf.Length.
-                    var ret = (int)SafeLogical.SaEntryRead(Handle, (ulong)offset, ptr, (ulong)len);
-                    return ret;
+                    return (int)SafeLogical.SaEntryRead(Handle, offset, ptr, (ulong)len);
                 }
             }
 
@@ -294,9 +292,7 @@ namespace VALMELOR.Logical.Native
                 // Don't bother entering native code
                 return len;
             } 
-            var ret = (int)SafeLogical.SaEntryRead(Handle, (ulong)offset, buf, (ulong)len);
-
-            return ret;
+            return (int)SafeLogical.SaEntryRead(Handle, offset, buf, (ulong)len);
         }
 
         [HiddenOnUI]

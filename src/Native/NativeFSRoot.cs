@@ -45,12 +45,11 @@ namespace VALMELOR.Logical.Native
             {
                 throw new ArgumentException("device is null");
             }
-            var aop = device as NativeEntry;
-            if (aop != null)
+            if (device is NativeEntry native)
             {
                 // Native is linked first, then the managed child is added, which keeps the two
                 // trees in step.
-                SafeLogical.SaFsRootAddDevice(Handle, aop.Handle);
+                SafeLogical.SaFsRootAddDevice(Handle, native.Handle);
                 this.AddChild(device);
             }
         }
@@ -64,15 +63,15 @@ namespace VALMELOR.Logical.Native
                 {
                     foreach (var j in i.Children)
                     {
-                        if (j is IVolume)
+                        if (j is IVolume volume)
                         {
-                            yield return (j as IVolume);
+                            yield return volume;
                         }
                     }
                 }
-                else if (i is IVolume)
+                else if (i is IVolume volume)
                 {
-                    yield return (i as IVolume);
+                    yield return volume;
                 }
             }
         }
@@ -83,8 +82,7 @@ namespace VALMELOR.Logical.Native
             // this time, we maybe traverse a very big portion of this root.
             foreach (var i in GetVolumes())
             {
-                var fi = i.GetFileItemsByName(name, filter);
-                ret.AddRange(fi);
+                ret.AddRange(i.GetFileItemsByName(name, filter));
             }
 
             return ret;
@@ -96,8 +94,7 @@ namespace VALMELOR.Logical.Native
             // this time, we maybe traverse a very big portion of this root.
             foreach (var i in GetVolumes())
             {
-                var fi = i.GetFileItemsByPath(path, filter);
-                ret.AddRange(fi);
+                ret.AddRange(i.GetFileItemsByPath(path, filter));
             }
 
             return ret;

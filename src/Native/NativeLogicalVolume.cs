@@ -27,9 +27,7 @@ namespace VALMELOR.Logical.Native
             get
             {
                 // Seconds since the UTC epoch, converted to local time with the offset of that time.
-                var dtStart = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
-                var lTime = SafeLogical.SaGetLogicalVolumeCreateTimeStamp(Handle);
-                return dtStart.AddSeconds(lTime).ToLocalTime();
+                return DateTime.UnixEpoch.AddSeconds(SafeLogical.SaGetLogicalVolumeCreateTimeStamp(Handle)).ToLocalTime();
             }
         }
 

@@ -174,26 +174,26 @@ namespace VALMELOR.Logical.Ocr
             string ret = null;
             try
             {
-                IntPtr? result = OcrEngine.BPOcrDoOcrMem(ocrHandle, imageStream, imageStream.Length);
+                IntPtr result = OcrEngine.BPOcrDoOcrMem(ocrHandle, imageStream, imageStream.Length);
                 if (result == IntPtr.Zero)
                 {
                     return null;
                 }
                 // Score threshold passed to the result call, fixed at 0.5.
                 float nScore = 0.5f;
-                int nLen = OcrEngine.BPOcrGetLen((IntPtr)result);
+                int nLen = OcrEngine.BPOcrGetLen(result);
                 if (nLen > 0)
                 {
                     IntPtr buffer = Marshal.AllocHGlobal(nLen);
-                    if (OcrEngine.BPOcrGetResult((IntPtr)result, buffer, nLen, nScore) > 0)
+                    if (OcrEngine.BPOcrGetResult(result, buffer, nLen, nScore) > 0)
                     {
                         ret = Marshal.PtrToStringUTF8(buffer);
                     }
-                    Marshal.FreeHGlobal((IntPtr)buffer);
+                    Marshal.FreeHGlobal(buffer);
                 }
                 // Native result object is released only on the success path; an exception thrown
                 // before this point skips it.
-                OcrEngine.BPOcrFree((IntPtr)result);
+                OcrEngine.BPOcrFree(result);
             }
             catch (Exception ex)
             {

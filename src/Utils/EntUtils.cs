@@ -31,8 +31,7 @@ namespace VALMELOR.Logical.Utils
                     resultList.Add(e);
                     continue;
                 }
-                IEntry existEnt;
-                if (!map.TryGetValue(pval, out existEnt))
+                if (!map.TryGetValue(pval, out _))
                 {
                     resultList.Add(e);
                     map.Add(pval, e);
