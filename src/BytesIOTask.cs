@@ -3,7 +3,7 @@ namespace VALMELOR.Logical
     /// <summary> 对Byte的IO的任务的基类 </summary>
     public abstract class BytesIOTask : Task
     {
-        private double _bytePerSecond;
+        private double _bytesPerSecond;
         private UInt64 _bytesTransferred;
         private DateTime? _lastTimeByteTransferChanged;
         private UInt64 _lastTimeBytesTransferred;
@@ -12,12 +12,12 @@ namespace VALMELOR.Logical
 
         public double BytesPerSecond
         {
-            get => _bytePerSecond;
+            get => _bytesPerSecond;
             set
             {
-                if (_bytePerSecond != value)
+                if (_bytesPerSecond != value)
                 {
-                    _bytePerSecond = value;
+                    _bytesPerSecond = value;
                     OnPropertyChanged(nameof(BytesPerSecond));
                 }
             }

@@ -30,10 +30,10 @@ namespace VALMELOR.Logical
         private long _lastPos64;
         private ProgressWithCancel _ctx = new();
         private object? _result;
-        private bool _isucc;
+        private bool _isSuccess;
         private string? _icon;
         private string? _name;
-        private TaskState _stat;
+        private TaskState _state;
         public bool IsScanLVM;
 
         public abstract bool CanTriggerAutoSave { get; }
@@ -283,12 +283,12 @@ namespace VALMELOR.Logical
         /// <summary> 执行的结果是否成功 </summary>
         public bool IsSucess
         {
-            get => _isucc;
+            get => _isSuccess;
             set
             {
-                if (_isucc != value)
+                if (_isSuccess != value)
                 {
-                    _isucc = value;
+                    _isSuccess = value;
                     OnPropertyChanged(nameof(IsSucess));
                 }
             }
@@ -322,12 +322,12 @@ namespace VALMELOR.Logical
         /// <summary> 任务状态 </summary>
         public TaskState State
         {
-            get => _stat;
+            get => _state;
             set
             {
-                if (_stat != value)
+                if (_state != value)
                 {
-                    _stat = value;
+                    _state = value;
                     OnPropertyChanged(nameof(State));
                 }
             }

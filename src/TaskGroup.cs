@@ -23,8 +23,8 @@ namespace VALMELOR.Logical
         public void UpdateTimes()
         {
             // The slowest task's remaining time drives the estimate for the whole group.
-            long minPox64 = 100; long maxLeftTime = 0;
-            GetMinPos64(ref minPox64, ref maxLeftTime);
+            long minPos64 = 100; long maxLeftTime = 0;
+            GetMinPos64(ref minPos64, ref maxLeftTime);
             if (maxLeftTime <= 0)
             {
                 EstimateRemainTime = "";

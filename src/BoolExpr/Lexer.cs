@@ -249,8 +249,8 @@ namespace VALMELOR.Logical.BoolExpr
     // expr   ::= term | expr 'or' term
     // term   ::= factor | term 'and' factor
     // factor ::= identifier op { identifier | string }
-    //             | identifier inc { identifie | string }
-    //             | identifier re { identifie | string }
+    //             | identifier inc { identifier | string }
+    //             | identifier re { identifier | string }
     //             | '!' factor
     //             | '(' expr ')' 
 }

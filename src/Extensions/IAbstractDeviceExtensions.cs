@@ -16,7 +16,7 @@ namespace VALMELOR.Logical.Extensions
         {
             foreach (var d in devices)
             {
-                DeviceRecord entInfoDevice = new DeviceRecord(d);
+                DeviceRecord deviceRecord = new DeviceRecord(d);
                 IDevice? device = d as IDevice;
                 if (device != null)
                 {
@@ -25,12 +25,12 @@ namespace VALMELOR.Logical.Extensions
                         IVolume? volume = c as IVolume;
                         if (volume != null)
                         {
-                            DeviceRecord entInfoVolume = new DeviceRecord(volume);
-                            parser(volume, d, entInfoVolume);
+                            DeviceRecord volumeRecord = new DeviceRecord(volume);
+                            parser(volume, d, volumeRecord);
                             // A volume record is attached only when parsing put at least one leaf
                             // under it, so empty volumes stay out of the tree.
-                            if (entInfoVolume.HasLeaf)
-                                entInfoDevice.AddChild(entInfoVolume);
+                            if (volumeRecord.HasLeaf)
+                                deviceRecord.AddChild(volumeRecord);
                         }
                     }
                 }
@@ -38,12 +38,12 @@ namespace VALMELOR.Logical.Extensions
                 {
                     IVolume? volume = d as IVolume;
                     if (volume != null)
-                        parser(volume, d, entInfoDevice);
+                        parser(volume, d, deviceRecord);
                 }
 
                 // A device record that ends up with no leaves is dropped and never reaches root.
-                if (entInfoDevice.HasLeaf)
-                    root.AddChild(entInfoDevice);
+                if (deviceRecord.HasLeaf)
+                    root.AddChild(deviceRecord);
             }
         }
     }

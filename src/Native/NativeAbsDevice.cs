@@ -124,20 +124,20 @@ namespace VALMELOR.Logical.Native
         [HiddenOnUI]
         public string MD5OfFirst521K { get; set; }
 
-        private bool _isonline = true;
+        private bool _isOnline = true;
         [IOIgnore]
         [HiddenOnUI]
         public bool IsOnline
         {
             get
             {
-                return _isonline;
+                return _isOnline;
             }
             set
             {
-                if (value != _isonline)
+                if (value != _isOnline)
                 {
-                    _isonline = value;
+                    _isOnline = value;
                     OnPropertyChanged("IsOnline");
                 }
             }

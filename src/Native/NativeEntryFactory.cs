@@ -74,12 +74,12 @@ namespace VALMELOR.Logical.Native
 
             AddCreator(ENTRYTYPE.ENTRY_TYPE_DIRECTORY, (ptr) =>
             {
-                var nfct = SafeLogical.SaFileItemGetClassType(ptr);
-                if(nfct == FILE_CLASS_TYPE.BLOB_DIRECORY)
+                var classType = SafeLogical.SaFileItemGetClassType(ptr);
+                if(classType == FILE_CLASS_TYPE.BLOB_DIRECORY)
                 {
                     return new NativeBlobDirectory() { Handle = ptr };
                 }
-                if(nfct == FILE_CLASS_TYPE.APFS_VOLUMN_DIRECTORY)
+                if(classType == FILE_CLASS_TYPE.APFS_VOLUMN_DIRECTORY)
                 {
                     return  new ApfsVolumeDirectory() {  Handle = ptr };
                 }
@@ -92,16 +92,16 @@ namespace VALMELOR.Logical.Native
             });
         }
 
-        public static bool CanCreate(ENTRYTYPE type , out EntryCreator cretor)
+        public static bool CanCreate(ENTRYTYPE type , out EntryCreator creator)
         {
             int itype = (int)type;
             if(itype < 0 || itype >= _creators.Length)
             {
-                cretor = null;
+                creator = null;
                 return false;
             }
-            cretor = _creators[itype];
-            if(cretor == null)
+            creator = _creators[itype];
+            if(creator == null)
             {
                 return false;
             }

@@ -122,14 +122,14 @@ namespace VALMELOR.Logical.Ocr
         {
             _modelDir = modelDir;
         }
-        private static object _initlck = new object();
+        private static object _initLock = new object();
         /// <summary>
         /// Returns a native OCR handle, or IntPtr.Zero when GPU use is wanted but no GPU is
         /// reported. Serialised by a lock so only one init runs at a time.
         /// </summary>
         public static IntPtr InitModels(bool isForceCPU)
         {
-            lock (_initlck)
+            lock (_initLock)
             {
                 if (!isForceCPU && !IsGPUAvailable())
                     return IntPtr.Zero;

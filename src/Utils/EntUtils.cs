@@ -101,7 +101,7 @@ namespace VALMELOR.Logical.Utils
                 map.Add(ent.ID, ent);
             }
 
-            List<IEntry> uncheckList = new List<IEntry>();
+            List<IEntry> topEntries = new List<IEntry>();
             // Only the topmost entries of the range are set directly; an entry with any ancestor
             // also in the range is skipped, so nothing is changed twice.
             for (int i = start; i < end; ++i)
@@ -119,17 +119,17 @@ namespace VALMELOR.Logical.Utils
                     parent = parent.Parent;
                 }
                 if (!isFound)
-                    uncheckList.Add(ent);
+                    topEntries.Add(ent);
             }
 
-            if (uncheckList.Count == 0)
+            if (topEntries.Count == 0)
                 return 0;
 
             int total = 0;
             // Parents are collected by ID so each shared parent chain is refreshed once per
             // distinct parent, after all direct changes are done.
             Dictionary<int, IEntry> beingChecked_parents = new Dictionary<int, IEntry>();
-            foreach (IEntry ent in uncheckList)
+            foreach (IEntry ent in topEntries)
             {
                 // The two false arguments are passed as is; parent refresh happens below instead.
                 total += ent.SetChecked(ischecked, false, false);
@@ -141,9 +141,9 @@ namespace VALMELOR.Logical.Utils
                 }
             }
 
-            foreach (var kv2 in beingChecked_parents)
+            foreach (var kv in beingChecked_parents)
             {
-                UpdateCheckStateByChildCheckState(kv2.Value, ref total);
+                UpdateCheckStateByChildCheckState(kv.Value, ref total);
             }
             return total;
         }
